@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 namespace Dimensions
 {
 [Serializable]
-[SqlUserDefinedType(Format.UserDefined,IsByteOrdered=true,IsFixedLength=true,MaxByteSize=17)]
+[SqlUserDefinedType(Format.UserDefined,IsByteOrdered=true,IsFixedLength=true,MaxByteSize=25)]
 public struct LDimCompact:INullable,IBinarySerialize
 {
    decimal value;
@@ -122,8 +122,8 @@ public static LDimCompact Parse(SqlString s)
        // Both zero has no defined direction, so SQL NULL is returned.
        if (X.value==0.0M && Y.value==0.0M)
            return SqlDecimal.Null;
-       // X is passed as Atan2's first argument, and the result is in radians.
-       return new SqlDecimal(Math.Atan2((double)X.value,(double)Y.value));
+       // Atan2 takes (y, x), so Y goes first; the result is in radians.
+       return new SqlDecimal(Math.Atan2((double)Y.value,(double)X.value));
    }
 
    public void Write(BinaryWriter w)
@@ -157,7 +157,7 @@ public static LDimCompact Parse(SqlString s)
                   else
                   {
                         u = (ulong)((-g) >> 2);
-                        u +=  4611686018427387903UL;
+                        u = 13835058055282163710UL - u;
                   }
               }
               else
@@ -169,7 +169,7 @@ public static LDimCompact Parse(SqlString s)
                   }
                   else
                   {
-                        u = (ulong)(4611686018427387904 - ((-g) >> 2));
+                        u = (ulong)(4611686018427387904 + ((-g) >> 2));
                   }
               }
            
