@@ -103,9 +103,8 @@ public class LDimCompactTests
    public void StoredBytesCompareInSizeOrder()
    {
       var sorted = new[] { "-2 yd", "-1 in", "-0.5 in", "-0.001 in", "0 in", "0.001 in", "0.5 in", "1 in", "3 ft" };
-      var keys = sorted.Select(s => Store(P(s))).ToArray();
       var items = sorted.Reverse().ToArray();
-      Array.Sort(keys.Reverse().ToArray(), items, StructuralComparisons.StructuralComparer);
+      Array.Sort(items.Select(s => Store(P(s))).ToArray(), items, StructuralComparisons.StructuralComparer);
       Assert.Equal(sorted, items);
    }
 }
