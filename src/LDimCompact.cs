@@ -130,8 +130,10 @@ public static LDimCompact Parse(SqlString s)
    {
        if (IsNull)
        {
-           for(int i=0;i<=17;i++)
+           for(int i=0;i<=7;i++)
                w.Write((byte)0xFF);
+           w.Write(0.0M);
+           w.Write((byte)0); //unit code 0, which Read restores as null
        }
        else
        {

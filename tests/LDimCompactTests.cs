@@ -97,6 +97,9 @@ public class LDimCompactTests
          Assert.InRange(b.Length, 1, max);
          Assert.Equal(s, Load(b).ToString());
       }
+      byte[] n = Store(LDimCompact.Null);
+      Assert.Equal(Store(P("3 ft")).Length, n.Length);
+      Assert.True(Load(n).IsNull);
    }
 
    [Fact]
